@@ -1,10 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Numerics;
 using DG.Tweening;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using Vector3 = UnityEngine.Vector3;
 
 /// <summary>

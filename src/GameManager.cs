@@ -7,7 +7,6 @@ using UnityEngine.AI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Cinemachine;
-using UnityEngine.Experimental.Rendering;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
 

@@ -77,6 +77,8 @@ public class LiftEntity : MonoBehaviour, Entity
 
     public void toggleLift()
     {
+        if (!_isMoving)
+            StartCoroutine(runLift());
     }
 
     /// <summary>

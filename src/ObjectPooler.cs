@@ -52,7 +52,7 @@ public class ObjectPooler : MonoBehaviour
     /// The object must have come from the same type. It is deactivated rather than destroyed so it
     /// can be reused.
     /// </summary>
-    public void destroyObject(GameObject gObj, int type)
+    public void destroyObject(GameObject gObj, int type = 0)
     {
         var inActive = inActiveList[type];
         activeList[type].Remove(gObj);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DG.Tweening;
-using NinjutsuGames.Game;
 using UnityEngine;
 
 /// <summary>

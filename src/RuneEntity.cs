@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using NinjutsuGames.Game;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -1,0 +1,8 @@
+public enum AttackState
+{
+    Idle,
+    Alert,
+    Attacking,
+    AttackFinished,
+    Dead
+}

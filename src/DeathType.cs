@@ -1,0 +1,8 @@
+public enum DeathType
+{
+    Suicide,
+    Drowning,
+    Ram,
+    Spike,
+    Shot
+}

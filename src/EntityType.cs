@@ -1,0 +1,20 @@
+public enum EntityType
+{
+    Player,
+    Wall,
+    Step,
+    Water,
+    Spawn,
+    PuzzleTile,
+    PuzzleDoorTile,
+    OverworldPortal,
+    Life,
+    Lift,
+    Orb,
+    Animal,
+    AttackAnimal,
+    Plant1,
+    Plant2,
+    Nullifier,
+    Reversifier
+}

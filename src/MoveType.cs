@@ -1,0 +1,8 @@
+public enum MoveType
+{
+    Move,
+    Idle,
+    Attack,
+    Leap,
+    Blink
+}
