@@ -176,7 +176,9 @@ public static class World
         puzzle.exitDoor = "D1";
         var step = entity("StepEntity", puzzle.transform, 0, 0);
         var steps = node("Steps", step.transform).transform;
-        node("S1", steps, 2, 0, 0).AddComponent<Renderer>();
+        var plate = node("S1", steps, 2, 0, 0);
+        plate.AddComponent<Renderer>();
+        plate.AddComponent<StepBehaviour>();
         var door = node("D1", node("Doors", step.transform).transform, 4, 0, 0);
         door.AddComponent<Renderer>();
         node("Effect", door.transform, active: false);
@@ -208,9 +210,10 @@ public static class World
 
     /// <summary>
     /// Registers every scene and prefab, loads the area, then the base scene additively, and makes
-    /// the area the active scene, as the engine's start would.
+    /// the area the active scene, as the engine's start would. A build given for the area replaces
+    /// the registered one.
     /// </summary>
-    public static void start(string area = "Area0")
+    public static void start(string area = "Area0", System.Action build = null)
     {
         Host.setLayer("Floor", FLOOR_LAYER);
         makePrefabs();
@@ -219,6 +222,8 @@ public static class World
         Host.registerScene("0_1", buildPuzzle0_1);
         Host.registerScene("Overworld", buildOverworld);
         Host.registerScene("MenuScene", () => { });
+        if (build != null)
+            Host.registerScene(area, build);
         var scene = SceneManager.LoadScene(area, new LoadSceneParameters(LoadSceneMode.Additive));
         SceneManager.LoadScene("Base", new LoadSceneParameters(LoadSceneMode.Additive));
         SceneManager.SetActiveScene(scene);
