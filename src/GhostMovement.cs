@@ -76,10 +76,18 @@ public class GhostMovement : MonoBehaviour, MovementInterface
                 // Played backwards, a life starts from its end, so the ghost does not die there.
                 if (_reverse)
                     continue;
+                Vector3 deathPos;
                 if (move.type == MoveType.Leap)
+                {
                     yield return _mh.leapRoutine(points[0]);
+                }
                 else
+                {
+                    // A death in the frame of a step leaves that step out of the Move before it.
+                    if (_mh.canMove(points[0], out deathPos))
+                        _mh.moveTo(deathPos, Vector2.zero);
                     yield return die();
+                }
                 yield break;
             }
             else

@@ -151,7 +151,7 @@ public class StepEntity : MonoBehaviour, Entity {
                 if (cage != null) {
                     //hide the cage only if this step can be completed, but not by itself
                     var hideCage = canComplete && !stepModels[i].activated && !_isSolved;
-                    this.hideCage (cage, !hideCage);
+                    this.hideCage (cage, hideCage);
                 }
 
                 //Paths are enabled or disabled depending on activated

@@ -4,9 +4,10 @@ public static class TileUtils
 {
     public const float TILE_DIM = 1f;
 
+    // The grid is flat: height is left out, so a drowned mover sunk below the surface stays on its water tile.
     public static Vector3Int getTilePositionFromWorld(Vector3 pos)
     {
-        return new Vector3Int(Mathf.RoundToInt(pos.x / TILE_DIM), Mathf.RoundToInt(pos.y / TILE_DIM), Mathf.RoundToInt(pos.z / TILE_DIM));
+        return new Vector3Int(Mathf.RoundToInt(pos.x / TILE_DIM), 0, Mathf.RoundToInt(pos.z / TILE_DIM));
     }
 
     public static Vector3 getWorldPosFromTile(Vector3Int tile)
