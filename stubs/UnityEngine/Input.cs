@@ -21,7 +21,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode k) => keys.Contains(k);
         public static bool GetKeyDown(KeyCode k) => down.Contains(k);
         public static bool anyKeyDown => down.Count > 0;
-        public static bool anyKey => keys.Count > 0;
         public static Vector2 mouseScrollDelta { get; private set; }
         public static Vector3 mousePosition => Vector3.zero;
 

@@ -42,11 +42,6 @@ namespace UnityEngine
             return c;
         }
 
-        public void StopCoroutine(Coroutine c)
-        {
-            if (c != null) c.done = true;
-        }
-
         public void StopAllCoroutines()
         {
             foreach (var c in Host.coroutines)

@@ -183,7 +183,6 @@ namespace UnityEngine
         }
 
         public bool Create() => true;
-        public void Release() { }
     }
 
     public static class Graphics
@@ -207,21 +206,10 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float orthographicSize = 5;
-        public bool orthographic = true;
         public RenderTexture targetTexture;
 
         // Draws nothing: the stand-in has no renderer.
         public void Render() { }
-
-        public static Camera main
-        {
-            get
-            {
-                foreach (Camera c in FindObjectsOfType<Camera>())
-                    if (c.enabled && c.CompareTag("MainCamera")) return c;
-                return null;
-            }
-        }
     }
 
     public class Renderer : Component

@@ -31,7 +31,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) { this.data = data; }
         public string name => data?.name ?? "";
         public bool isLoaded => data != null && data.loaded;
-        public bool IsValid() => data != null;
     }
 
     public static class SceneManager

@@ -22,7 +22,6 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue = 0) => ints.TryGetValue(key, out int v) ? v : defaultValue;
         public static void SetInt(string key, int value) { ints[key] = value; }
-        public static bool HasKey(string key) => ints.ContainsKey(key);
         public static void DeleteAll() { ints.Clear(); }
         public static void Save() { }
     }
@@ -115,7 +114,6 @@ namespace UnityEngine
         public static ILogger unityLogger { get; } = new Logger();
 
         public static void Log(object message) { write(message); }
-        public static void LogWarning(object message) { write("Warning: " + message); }
         public static void LogError(object message) { write("Error: " + message); }
 
         static void write(object message)
