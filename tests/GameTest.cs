@@ -51,6 +51,15 @@ public abstract class GameTest : IDisposable
         Host.frame();
     }
 
+    /// <summary>
+    /// Space kills the player; the next life starts after the death, the recording and the respawn.
+    /// </summary>
+    protected static void die()
+    {
+        press(KeyCode.Space);
+        Host.run(1.5f);
+    }
+
     protected static Vector3Int tile(GameObject obj) => TileUtils.getTilePositionFromWorld(obj.transform.position);
 
     protected static Vector3Int tile(int x, int z) => new Vector3Int(x, 0, z);

@@ -49,8 +49,7 @@ public class PlayerTests : GameTest
     {
         start(lives: 3);
         hold(KeyCode.RightArrow, 20);
-        press(KeyCode.Space);
-        Host.run(1.5f);
+        die();
 
         var life = Assert.Single(GameState.getInstance().pastLives);
         Assert.Equal(Vector3.zero, life[0].movePoints[0]);
@@ -67,13 +66,11 @@ public class PlayerTests : GameTest
     public void reachingTheAreasLifeCapWipesEveryLife()
     {
         start(lives: 3);
-        press(KeyCode.Space);
-        Host.run(1.5f);
+        die();
         Assert.Single(GameState.getInstance().pastLives);
 
         // Area 0 allows one life, fewer than the three earned.
-        press(KeyCode.Space);
-        Host.run(1.5f);
+        die();
         Assert.Empty(GameState.getInstance().pastLives);
         Assert.Equal(0, gm.ghostParent.childCount);
     }

@@ -9,8 +9,7 @@ public class ProgressTests : GameTest
     static void dieAfter(KeyCode key, int frames)
     {
         hold(key, frames);
-        press(KeyCode.Space);
-        Host.run(1.5f);
+        die();
     }
 
     [Fact]

@@ -54,12 +54,6 @@ public class PuzzleTests : GameTest
         return obj;
     }
 
-    static void die()
-    {
-        press(KeyCode.Space);
-        Host.run(1.5f);
-    }
-
     [Fact]
     public void aGhostAndThePlayerOnBothPlatesOpenTheExitDoorWhichSolvesThePuzzleAndReturnsToTheArea()
     {
