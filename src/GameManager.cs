@@ -231,6 +231,7 @@ public class GameManager : MonoBehaviour
         if (_activePuzzleStep.Length > 0)
         {
             StartCoroutine(travelToPuzzleAndBack(_activePuzzleStep, false));
+            _activePuzzleStep = "";
         }
         else if (_activeArea.Length > 0)
         {

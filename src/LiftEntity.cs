@@ -77,7 +77,7 @@ public class LiftEntity : MonoBehaviour, Entity
 
     public void toggleLift()
     {
-        if (!_isMoving)
+        if (!_isMoving && !_isRaised)
             StartCoroutine(runLift());
     }
 

@@ -5,7 +5,7 @@ public static class TextUtils
     static Dictionary<string, string> _texts = new Dictionary<string, string>
     {
         { "intro_text", "Every life you lose comes back to help you." },
-        { "intro_text_2", "Nine lives. Use them well." }
+        { "intro_text_2", "Spend each life so the next one goes further." }
     };
 
     public static string getText(string key)

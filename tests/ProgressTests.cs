@@ -67,11 +67,16 @@ public class ProgressTests : GameTest
         Host.run(1f);
         Assert.Equal("0_1", activeScene);
         Assert.Equal(tile(0, 0), tile(player));
+        // Return pressed again inside the puzzle does not load it a second time.
+        press(KeyCode.Return);
+        Host.run(1f);
+        Assert.Single(Object.FindObjectsOfType<PuzzleBehaviour>());
 
         hold(KeyCode.RightArrow, 25);
         Host.run(2f);
         Assert.Equal("Area0", activeScene);
         Assert.Equal(tile(0, -2), tile(player));
+        Assert.Empty(Object.FindObjectsOfType<PuzzleBehaviour>());
         Assert.Contains("0_1", progress.solved);
         Assert.Contains("0_1", File.ReadAllText(Host.persistentDataPath + "/save.dat"));
     }

@@ -234,8 +234,14 @@ public class PuzzleTests : GameTest
         Host.run(2.6f);
         Assert.Equal(3.26f, pillar.localPosition.y, 3);
         Assert.False(dust.activeSelf);
-        Host.run(1.2f);
+        // Stepping out and back in during the hold starts no second run.
+        Host.run(0.3f);
+        hold(KeyCode.LeftArrow, 10);
+        hold(KeyCode.RightArrow, 10);
+        Assert.Equal(tile(1, 0), tile(player));
+        Host.run(0.5f);
         Assert.Equal(3.26f, pillar.localPosition.y, 3);
+        Assert.False(dust.activeSelf);
         Host.run(2f);
         Assert.Equal(0f, pillar.localPosition.y, 3);
         Assert.False(dust.activeSelf);
