@@ -29,10 +29,6 @@ public class AudioManager : MonoBehaviour
 
     void OnDisable()
     {
-        // A newer AudioManager may already have taken the delegates over.
-        if (playSFX.Target != (object)this)
-            return;
-
         onStartMusic = delegate { };
         playSFX = delegate { };
         fadeMusic = delegate { };

@@ -11,7 +11,7 @@ namespace DG.Tweening
 
     public enum LoopType { Restart, Yoyo }
 
-    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+    public enum RotateMode { Fast }
 
     public static class DOTween
     {

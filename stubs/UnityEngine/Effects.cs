@@ -7,11 +7,10 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         bool _playing;
-        [SerializeField] internal float velocityX, velocityY, velocityZ;
+        [SerializeField] internal float velocityX, velocityY;
 
         public bool isPlaying => _playing;
         public void Play() { _playing = true; }
-        public void Stop() { _playing = false; }
 
         public VelocityOverLifetimeModule velocityOverLifetime => new VelocityOverLifetimeModule(this);
 
@@ -23,38 +22,28 @@ namespace UnityEngine
 
             public float x { get => system.velocityX; set => system.velocityX = value; }
             public float y { get => system.velocityY; set => system.velocityY = value; }
-            public float z { get => system.velocityZ; set => system.velocityZ = value; }
         }
     }
 
     public class AudioClip : Object
     {
-        public float length { get; private set; }
-
-        // A blank clip of the given length; no samples are kept.
+        // A blank clip; neither its length nor samples are kept.
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, length = (float)lengthSamples / frequency };
+            new AudioClip { name = name };
     }
 
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
         public float volume = 1;
-        public bool loop;
-        bool _playing;
 
         // Not in the engine: every clip this source was asked to play, in order.
         [System.NonSerialized] public List<AudioClip> played = new List<AudioClip>();
 
-        public bool isPlaying => _playing;
-
         public void Play()
         {
             played.Add(clip);
-            _playing = true;
         }
-
-        public void Stop() { _playing = false; }
 
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1);
         public void PlayOneShot(AudioClip clip, float volumeScale) { played.Add(clip); }

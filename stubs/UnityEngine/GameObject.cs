@@ -14,7 +14,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public bool activeSelf { get; internal set; } = true;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, Host.creationScene) { }
 
         internal GameObject(string name, SceneData scene)
@@ -28,7 +27,6 @@ namespace UnityEngine
 
         public bool activeInHierarchy => activeSelf && (transform._parent is null || transform._parent.gameObject.activeInHierarchy);
         public GameObject gameObject => this;
-        public SceneManagement.Scene scene => new SceneManagement.Scene(sceneData);
 
         // In a loaded scene (not a prefab), not destroyed.
         internal bool live => sceneData != null && !destroyed;

@@ -22,8 +22,6 @@ namespace UnityEngine
                 else if (!value && enableCalled) Host.disable(this);
             }
         }
-
-        public bool isActiveAndEnabled => _enabled && go != null && go.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour

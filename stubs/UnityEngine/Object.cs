@@ -17,8 +17,6 @@ namespace UnityEngine
 
         public virtual string name { get => _name; set => _name = value; }
 
-        public int GetInstanceID() => id;
-
         public static bool operator ==(Object a, Object b)
         {
             bool aNull = a is null || a.destroyed, bNull = b is null || b.destroyed;
@@ -27,7 +25,6 @@ namespace UnityEngine
         }
 
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !(o is null) && !o.destroyed;
         public override bool Equals(object o) => ReferenceEquals(this, o) || (o is null && destroyed);
         public override int GetHashCode() => id;
         public override string ToString() => name + " (" + GetType().FullName + ")";

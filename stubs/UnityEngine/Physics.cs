@@ -7,10 +7,9 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
-        public bool enabled = true;
         public bool isTrigger;
 
-        internal bool takesPart => enabled && !destroyed && go.running;
+        internal bool takesPart => !destroyed && go.running;
 
         // The world box (axis aligned) this collider occupies.
         internal virtual void worldBox(out Vector3 min, out Vector3 max) { min = max = transform.position; }
@@ -41,16 +40,11 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
-        public float distance;
         public Collider collider;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public struct LayerMask
     {
-        public int value;
-        public static implicit operator int(LayerMask m) => m.value;
-        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
         public static int NameToLayer(string name) => Host.layers.TryGetValue(name, out int i) ? i : -1;
     }
 
@@ -61,7 +55,7 @@ namespace UnityEngine
 
         // Pairs of colliders overlapping (touching faces do not count) where at least one is a trigger;
         // a new pair gets OnTriggerEnter, a pair that no longer overlaps OnTriggerExit, on every script of
-        // both objects. A pair with a collider gone (disabled, inactive, destroyed) is dropped silently.
+        // both objects. A pair with a collider gone (inactive, destroyed) is dropped silently.
         internal static void updateTriggers()
         {
             var live = new List<(Collider c, Vector3 min, Vector3 max)>();
@@ -131,7 +125,7 @@ namespace UnityEngine
                 // As in the engine, a ray starting inside a box does not hit it.
                 if (miss || near < 0 || near > best) continue;
                 best = near;
-                hitInfo = new RaycastHit { point = o + d * near, distance = near, collider = c };
+                hitInfo = new RaycastHit { point = o + d * near, collider = c };
             }
             return hitInfo.collider != null;
         }

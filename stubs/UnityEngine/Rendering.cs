@@ -7,9 +7,9 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { RGBA32, ARGB32, RGBAFloat }
-    public enum RenderTextureFormat { ARGB32, ARGBFloat, Default }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureFormat { RGBA32, RGBAFloat }
+    public enum RenderTextureFormat { ARGBFloat, Default }
+    public enum FilterMode { Point, Bilinear }
 
     public class Shader : Object
     {
@@ -18,15 +18,13 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Shader shader;
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
         readonly Dictionary<string, Vector4> vectors = new Dictionary<string, Vector4>();
 
-        public Material(Shader shader) { this.shader = shader; name = ""; }
+        public Material(Shader shader) { name = ""; }
         public Material(Material source)
         {
-            shader = source.shader;
             name = source.name;
             colors = new Dictionary<string, Color>(source.colors);
             textures = new Dictionary<string, Texture>(source.textures);
@@ -39,7 +37,6 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) { textures[name] = value; }
         public Texture GetTexture(string name) => textures.TryGetValue(name, out Texture t) ? t : null;
         public void SetVector(string name, Vector4 value) { vectors[name] = value; }
-        public Vector4 GetVector(string name) => vectors.TryGetValue(name, out Vector4 v) ? v : default;
     }
 
     public class Texture : Object
@@ -60,12 +57,9 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public TextureFormat format;
-
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            format = textureFormat;
             allocate(width, height);
         }
 
@@ -171,14 +165,9 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         public static RenderTexture active;
-        public int depth;
-        public RenderTextureFormat format;
-
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
-            this.depth = depth;
-            this.format = format;
             allocate(width, height);
         }
 
@@ -199,8 +188,6 @@ namespace UnityEngine
                 }
             RenderTexture.active = dest;
         }
-
-        public static void Blit(Texture source, RenderTexture dest) => Blit(source, dest, null);
     }
 
     public class Camera : Behaviour
@@ -215,10 +202,7 @@ namespace UnityEngine
     public class Renderer : Component
     {
         [SerializeField] Material _material;
-        [SerializeField] bool _enabled = true;
         bool _ownMaterial;
-
-        public bool enabled { get => _enabled; set => _enabled = value; }
 
         public Material sharedMaterial
         {
@@ -247,6 +231,4 @@ namespace UnityEngine
     {
         public Color color = Color.white;
     }
-
-    public class MeshRenderer : Renderer { }
 }

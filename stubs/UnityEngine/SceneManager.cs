@@ -9,15 +9,12 @@ namespace UnityEngine
         internal SceneData(string name) { this.name = name; }
     }
 
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone => true;
-    }
+    public class AsyncOperation : YieldInstruction { }
 }
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Additive }
 
     public struct LoadSceneParameters
     {
@@ -35,7 +32,7 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        // Single: every scene object is destroyed at once, then the builder runs and its scene is active.
+        // Not additive: every scene object is destroyed at once, then the builder runs and its scene is active.
         public static void LoadScene(string sceneName) => Host.loadScene(sceneName, false);
 
         public static Scene LoadScene(string sceneName, LoadSceneParameters parameters) =>

@@ -23,7 +23,6 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) => ints.TryGetValue(key, out int v) ? v : defaultValue;
         public static void SetInt(string key, int value) { ints[key] = value; }
         public static void DeleteAll() { ints.Clear(); }
-        public static void Save() { }
     }
 
     // Like the engine's: public fields only (no properties), Vector3 as {"x","y","z"}, enums as numbers;
@@ -87,7 +86,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public string text { get; }
-        public TextAsset() : this("") { }
         public TextAsset(string text) { this.text = text; }
     }
 

@@ -20,16 +20,6 @@ namespace UnityEngine
         public Transform GetChild(int index) => children[index];
         public int GetSiblingIndex() => _parent is null ? 0 : _parent.children.IndexOf(this);
 
-        public Transform root
-        {
-            get
-            {
-                var t = this;
-                while (!(t._parent is null)) t = t._parent;
-                return t;
-            }
-        }
-
         public Vector3 position
         {
             get => _parent is null ? localPosition : _parent.TransformPoint(localPosition);
@@ -44,16 +34,12 @@ namespace UnityEngine
 
         public Vector3 lossyScale => _parent is null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p) => Vector3.Scale(inverse(lossyScale), Quaternion.Inverse(rotation) * (p - position));
 
         static Vector3 inverse(Vector3 s) => new Vector3(s.x == 0 ? 0 : 1 / s.x, s.y == 0 ? 0 : 1 / s.y, s.z == 0 ? 0 : 1 / s.z);
-
-        public void SetParent(Transform p) => SetParent(p, true);
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
