@@ -60,6 +60,18 @@ public abstract class GameTest : IDisposable
         Host.run(1.5f);
     }
 
+    /// <summary>
+    /// A box collider standing on the object's tile: size wide and deep, height tall.
+    /// </summary>
+    protected static BoxCollider box(GameObject obj, float size, float height, bool trigger)
+    {
+        var box = obj.AddComponent<BoxCollider>();
+        box.isTrigger = trigger;
+        box.center = new Vector3(0, height / 2, 0);
+        box.size = new Vector3(size, height, size);
+        return box;
+    }
+
     protected static Vector3Int tile(GameObject obj) => TileUtils.getTilePositionFromWorld(obj.transform.position);
 
     protected static Vector3Int tile(int x, int z) => new Vector3Int(x, 0, z);

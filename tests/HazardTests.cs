@@ -16,15 +16,6 @@ public class HazardTests : GameTest
         return World.node("1_1").AddComponent<PuzzleBehaviour>().transform;
     }
 
-    static BoxCollider box(GameObject obj, float size, float height, bool trigger)
-    {
-        var box = obj.AddComponent<BoxCollider>();
-        box.isTrigger = trigger;
-        box.center = new Vector3(0, height / 2, 0);
-        box.size = new Vector3(size, height, size);
-        return box;
-    }
-
     /// <summary>
     /// A cow covering 3x3 tiles, awake within reach tiles of its own.
     /// </summary>

@@ -46,13 +46,7 @@ public class PuzzleTests : GameTest
 
     static Color pathColor(int i) => stepPart("Paths").GetChild(i).GetComponent<SpriteRenderer>().color;
 
-    static GameObject trigger(GameObject obj)
-    {
-        var box = obj.AddComponent<BoxCollider>();
-        box.isTrigger = true;
-        box.center = new Vector3(0, 0.5f, 0);
-        return obj;
-    }
+    static GameObject trigger(GameObject obj) => box(obj, 1, 1, true).gameObject;
 
     [Fact]
     public void aGhostAndThePlayerOnBothPlatesOpenTheExitDoorWhichSolvesThePuzzleAndReturnsToTheArea()
