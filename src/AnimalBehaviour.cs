@@ -7,6 +7,7 @@ using UnityEngine;
 public class AnimalBehaviour : MonoBehaviour
 {
     private bool _isRunning;
+    private Sequence _moveSeq;
     
     // Start is called before the first frame update
     void Start()
@@ -65,6 +66,7 @@ public class AnimalBehaviour : MonoBehaviour
         transform.rotation = Quaternion.LookRotation((pos - transform.position).normalized);
         // Set only after the sequence is built; the callback clears it when the move ends.
         _isRunning = true;
+        _moveSeq = seq;
     }
 
     void onCaught(GameObject capturer)
@@ -72,6 +74,8 @@ public class AnimalBehaviour : MonoBehaviour
         // This expects the hierarchy AnimalEntity/Animals/animal, so the grandparent holds the
         // entity.
         transform.parent.parent.GetComponent<AnimalEntity>().onCaught(gameObject.name, capturer);
+        // A caught animal ends its move, so it never arrives at the checkpoint it fled to.
+        _moveSeq?.Kill();
         _isRunning = false;
         gameObject.SetActive(false);
     }

@@ -249,10 +249,10 @@ public class AnimalEntity : MonoBehaviour, Entity
 
         Transform animalsHolder = transform.Find("Animals");
 
-        bool animalMoved = false;
         //get all the animals that need to move
         foreach (string nearbyCheckpoint in nearbyCheckpoints)
         {
+            bool animalMoved = false;
             foreach (AnimalModel animal in animals)
             {
                 if (animalsHolder.Find(animal.animalId).GetComponent<AnimalBehaviour>().isRunning() || 
@@ -264,12 +264,16 @@ public class AnimalEntity : MonoBehaviour, Entity
                 
                 //get a new checkpoint 
                 string newCheckPt = getNewCheckpointForAnimal(animal, obj.transform.position, nearbyCheckpoint);
+                // With no checkpoint to flee to, the animal stays where it is.
+                if (newCheckPt.Length == 0)
+                {
+                    continue;
+                }
                 moveAnimal(animal, newCheckPt);
                 animalMoved = true;
             }
 
-            // animalMoved is never reset, so after the first move every later nearby checkpoint
-            // also plays the effect.
+            // Only a checkpoint that an animal left plays the effect.
             if (animalMoved)
             {
                 runAnimalLeaveEffect(nearbyCheckpoint);
@@ -483,11 +487,11 @@ public class AnimalEntity : MonoBehaviour, Entity
 
     IEnumerator doorDisappearRoutine(Transform door)
     {
-        Vector3 origPos = door.transform.position;
+        Vector3 origPos = door.transform.GetChild(0).localPosition;
         door.DOShakePosition(3.0f, new Vector3(0.1f, 0.0f, 0.1f), 20, 90.0f, false, true);
         
         float animDuration = 1.5f;
-        // Sinks the first child to 2.2 below the door's world y, treated as a local y value.
+        // Sinks the first child 2.2 below its own local height.
         door.transform.GetChild(0).DOLocalMoveY(origPos.y - 2.2f, animDuration);
         
         yield return new WaitForSeconds(animDuration);

@@ -26,11 +26,12 @@ public class AttackAnimalEntity : MonoBehaviour, Entity
     private Vector3 _origPos;
 
     /// <summary>
-    /// Bounds are authored relative to the entity's own tile and made absolute in OnEnable, so they
-    /// must be offsets, not world tiles.
+    /// Bounds are authored relative to the entity's own tile and made absolute in the first OnEnable,
+    /// so they must be offsets, not world tiles.
     /// </summary>
     public Vector3Int minT;
     public Vector3Int maxT;
+    private bool _isBoundsSet;
     private bool _isCharging = false;
     private AttackState _state;
 
@@ -50,9 +51,13 @@ public class AttackAnimalEntity : MonoBehaviour, Entity
         _origPos = transform.position;
 
         Vector3Int tpos = TileUtils.getTilePositionFromWorld(_origPos);
-        // Adding on every OnEnable shifts the bounds again each time the object is re-enabled.
-        minT += tpos;
-        maxT += tpos;
+        // Added once only, so a re-enabled animal keeps its bounds on the same tiles.
+        if (!_isBoundsSet)
+        {
+            minT += tpos;
+            maxT += tpos;
+            _isBoundsSet = true;
+        }
     }
     
     public bool isBlocking(Vector3 pos)
@@ -147,6 +152,8 @@ public class AttackAnimalEntity : MonoBehaviour, Entity
             if (_target == null)
             {
                 _target = obj;
+                // A chase left without a target may not have resumed yet to end itself.
+                StopAllCoroutines();
                 StartCoroutine(chaseTarget());
                 refresh(AttackState.Alert);
             }
@@ -335,9 +342,7 @@ public class AttackAnimalEntity : MonoBehaviour, Entity
             else
             {
                 _animal.Find("Body").localRotation = Quaternion.LookRotation(_target.transform.position - transform.position);
-                // Fixed delta added once per rendered frame, so the wind-up length depends on
-                // frame rate.
-                _timeToAttack += Time.fixedDeltaTime;
+                _timeToAttack += Time.deltaTime;
                 yield return null;
             }
         }

@@ -11,6 +11,7 @@ public class LifeEntity : MonoBehaviour, Entity {
 	public string id;
 	public int lifeCount;
 	private bool _isActive;
+	private Sequence _spin;
 
 
 	void Start() {
@@ -36,6 +37,7 @@ public class LifeEntity : MonoBehaviour, Entity {
 			sequence.Append(tween2);
 			sequence.SetLoops(-1);
 			sequence.Play();
+			_spin = sequence;
 		}
     }
 
@@ -96,6 +98,8 @@ public class LifeEntity : MonoBehaviour, Entity {
 			// Cleared before deactivating so a second enter in the same frame cannot collect
 			// twice.
 			_isActive = false;
+			// The endless spin ends with the pickup.
+			_spin.Kill();
 			gameObject.SetActive(false);
 		}
     }

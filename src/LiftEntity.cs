@@ -104,6 +104,7 @@ public class LiftEntity : MonoBehaviour, Entity
         //max time withouth solution
         yield return new WaitForSeconds(1.5f);
 
+        _isMoving = true;
         dust.gameObject.SetActive(true);
         pillar.transform.DOLocalMoveY(0, 1.5f);
         yield return new WaitForSeconds(1.5f);

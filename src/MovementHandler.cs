@@ -247,7 +247,7 @@ public class MovementHandler : MonoBehaviour
     
     /// <summary>
     /// Runs for the whole time the object is enabled. While moving it bobs the model; otherwise it
-    /// puts it back on the ground.
+    /// puts it back on the ground, upright.
     /// </summary>
     IEnumerator jumpRoutine()
     {
@@ -283,6 +283,8 @@ public class MovementHandler : MonoBehaviour
 
 
             modelHolder.localPosition = new Vector3(modelHolder.localPosition.x, 0, modelHolder.localPosition.z);
+            var rest = model.localRotation.eulerAngles;
+            model.localRotation = Quaternion.Euler(rest.x, rest.y, 0);
             yield return null;
         }
     }

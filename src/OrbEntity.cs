@@ -126,6 +126,7 @@ public class OrbEntity : MonoBehaviour, Entity
             _orbs[o].gameObject.transform.parent = _orbParent;
             _orbs[o].gameObject.transform.position = _orbPositions[o];
             _orbs[o].gameObject.transform.localRotation = Quaternion.Euler(0, 0, 0);
+            toggleOrbStamina(_orbs[o].carrier, false);
             _orbs[o].carrier = null;
             _orbs[o].deposited = false;
         }

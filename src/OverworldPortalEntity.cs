@@ -45,7 +45,8 @@ public class OverworldPortalEntity : MonoBehaviour, Entity
         // Expects child objects named "Effect", "Coin", "Lock" and "Coin/Count"; a missing one
         // throws here or below.
         Transform effect = transform.Find("Effect");
-        TextMeshPro text = GetComponentInChildren<TextMeshPro>();
+        // Inactive children are searched too: a locked portal has hidden its label.
+        TextMeshPro text = GetComponentInChildren<TextMeshPro>(true);
         SpriteRenderer spriteRenderer = GetComponentInChildren<SpriteRenderer>();
         if (GameUtils.canAccessArea(areaIndex))
         {

@@ -21,7 +21,6 @@ public class Plant1Entity : MonoBehaviour, Entity
     {
         // A travel time of 1 or less is replaced with 2.5 seconds.
         if (time <= 1) time = 2.5f;
-        StartCoroutine(projectileRoutine());
     }
 
     void Update()
@@ -35,6 +34,8 @@ public class Plant1Entity : MonoBehaviour, Entity
         // Subscribed only while enabled, so a disabled turret misses the new-life reset and stays
         // hidden until activate.
         NineLivesEvents.onStartNewLife += this.reset;
+        // Started on every enable, since disabling the turret stops the routine.
+        StartCoroutine(projectileRoutine());
     }
 
     private void OnDisable()
@@ -60,6 +61,7 @@ public class Plant1Entity : MonoBehaviour, Entity
     public void activate(bool active, bool isSolved)
     {
         _isActive = active;
+        _isSolved = isSolved;
         reset();
     }
 
@@ -112,8 +114,8 @@ public class Plant1Entity : MonoBehaviour, Entity
 
     private IEnumerator projectileRoutine()
     {
-        // Loops until solved; the coroutine stops when the object is disabled and is not restarted
-        // by OnEnable.
+        // Loops until solved; the coroutine stops when the object is disabled and OnEnable starts it
+        // again.
         while (!_isSolved)
         {
             if (_isActive)

@@ -101,8 +101,11 @@ public class Plant2Entity : MonoBehaviour, Entity
     
     public void reset()
     {
-        // Clearing the flag lets a trap be triggered again; a cycle still running keeps its own
-        // timers and sets the state back to 0 when it ends.
+        // A cycle still running ends here with its tweens, so it cannot change the state later;
+        // clearing the flag lets the trap be triggered again.
+        StopAllCoroutines();
+        _spikes.DOKill();
+        _body.DOKill();
         _isSpikesRunning = false;
         if (_isActive)
         {
@@ -187,12 +190,10 @@ public class Plant2Entity : MonoBehaviour, Entity
             yield return new WaitForSeconds(0.5f);
             Debug.Log("Spike state set after "+_state);
 
-            // If reset changed the state during the wait, the cooldown is skipped.
             if (!finish && _state == 1)
             {
                 _state = 2;
-                // Stays lowered up to 7.5 seconds, polling every 0.5 seconds; a reset out of state
-                // 2 ends it early and the body rises in 0.1 seconds.
+                // Stays lowered 7.5 seconds, polling every 0.5 seconds.
                 for (float tm = 0f; tm < 7.5f && _state == 2; tm += 0.5f)
                 {
                     yield return new WaitForSeconds(0.5f);

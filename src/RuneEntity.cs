@@ -11,6 +11,7 @@ using UnityEngine.SceneManagement;
 public class RuneEntity : MonoBehaviour
 {
     private bool _activated;
+    private bool _isTeleporting;
     
     // Start is called before the first frame update
     void Start()
@@ -74,8 +75,10 @@ public class RuneEntity : MonoBehaviour
 
     public void onEnteredPortal()
     {
-        if (_activated)
+        // Only the first collider to enter starts the travel.
+        if (_activated && !_isTeleporting)
         {
+            _isTeleporting = true;
             StartCoroutine(teleport());
         }
     }

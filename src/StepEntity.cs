@@ -140,8 +140,9 @@ public class StepEntity : MonoBehaviour, Entity {
                 // First throws if a condition id matches no step model, so every condition must
                 // name an existing id; an empty list leaves the step completable.
                 foreach (var condition in stepModels[i].conditionSteps) {
-                    //if one is false, this step can not be completed
-                    canComplete &= stepModels.First (step => step.id.Equals (condition)).activated;
+                    //if one is false, this step can not be completed; the count is read, since a
+                    //step later in the list has not had its activated value refreshed yet
+                    canComplete &= stepModels.First (step => step.id.Equals (condition)).collisionCount > 0;
                 }
 
                 stepModels[i].activated = newActive;

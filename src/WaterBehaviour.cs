@@ -221,9 +221,8 @@ public class WaterBehaviour : MonoBehaviour
             Transform waterTileRoot = water.transform.Find("Tiles");
             for (int i = 0; i < waterTileRoot.childCount; i++)
             {
-                // This offset is (0.01, 0.01, 0) rather than the (0.01, 0, 0.01) used in
-                // createTex.
-                Vector3Int tile = TileUtils.getTilePositionFromWorld(waterTileRoot.GetChild(i).position - transform.position - new Vector3(0.01f, 0.01f));
+                // The same (0.01, 0, 0.01) offset as in createTex.
+                Vector3Int tile = TileUtils.getTilePositionFromWorld(waterTileRoot.GetChild(i).position - transform.position - new Vector3(0.01f, 0, 0.01f));
                 tex.SetPixel(tile.x + size / 2, tile.z + size / 2, getColorForTex(true));
             }
         }

@@ -162,8 +162,8 @@ public class WaterEntity : MonoBehaviour, Entity {
             drowded.obj = obj;
             drowded.stop = !isFlowing;
             // nextPos starts at the object's own spot, so the first pass of flowRoutine finds it
-            // already there and chooses the next tile.
-            if (isFlowing && getIndexInFlowTiles (obj.transform.position) < flowTiles.Count - 1) {
+            // already there and chooses the next tile, or stops it on the last one.
+            if (isFlowing) {
                 drowded.nextPos = drowded.obj.transform.position;
             }
 

@@ -23,7 +23,7 @@ public class WaterSnapshot : MonoBehaviour
     /// <summary>
     /// Waits for end of frame, renders the camera, blits through mat into a float texture, and
     /// writes it as PNG to persistentDataPath/camera_image.png. The previous active RenderTexture
-    /// is restored before encoding.
+    /// is restored before encoding, and both textures are destroyed after writing.
     /// </summary>
     public IEnumerator SaveCameraView()
     {
@@ -48,5 +48,9 @@ public class WaterSnapshot : MonoBehaviour
 
         var Bytes = Image.EncodeToPNG();
         System.IO.File.WriteAllBytes(Application.persistentDataPath + "/camera_image.png", Bytes);
+
+        // Both snapshot textures are made anew on every call, so they are freed once written.
+        Destroy(createdRenderTexture);
+        Destroy(Image);
     }
 }

@@ -84,11 +84,26 @@ public class HazardTests : GameTest
         Host.run(1f);
         Assert.Equal(tile(6, 0), tile(mouse));
 
-        // Nearing F it flees back toward A, across the player, who catches it.
+        // Nearing F it flees back toward A, across the player, who catches it: caught, it never
+        // arrives there.
         hold(KeyCode.RightArrow, 50);
         Host.run(2f);
         Assert.False(mouse.activeSelf);
         Assert.False(door.activeSelf);
+        Assert.Equal("F", Object.FindObjectOfType<AnimalEntity>().animals[0].checkpointId);
+
+        // With no other checkpoint allowed, a mouse has nowhere to flee and stays.
+        Host.reset();
+        GameState.deleteInstance();
+        start("1_1", () =>
+        {
+            buildMice();
+            Object.FindObjectOfType<AnimalEntity>().animals[0].availableCheckpoints.Add("A");
+        });
+        mouse = GameObject.Find("1_1/Mice/Animals/m1");
+        hold(KeyCode.RightArrow, 10);
+        Host.run(1f);
+        Assert.Equal(tile(2, 1), tile(mouse));
     }
 
     [Fact]
@@ -117,8 +132,17 @@ public class HazardTests : GameTest
     public void aCowRamsALivingPlayerInItsBoundsAndDiesChargingOntoSpikes()
     {
         start("1_1", buildCow, lives: 1);
+        // Enabled again, the cow keeps its bounds; it charges half a second after it wakes.
+        var cowObj = GameObject.Find("1_1/Cow");
+        cowObj.SetActive(false);
+        cowObj.SetActive(true);
+        float woke = 0, charged = 0;
+        var mover = player;
+        NineLivesEvents.onMovedToNewTile += (from, to, obj) => woke = obj == mover && to == tile(2, 0) ? Time.time : woke;
+        NineLivesEvents.onAttackAnimalStart += cow => charged = Time.time;
         hold(KeyCode.RightArrow, 22);
         Host.run(2f);
+        Assert.InRange(charged - woke, 0.5f, 0.52f);
         Assert.Equal(DeathType.Ram, lastDeath());
         Assert.Equal(tile(0, 0), tile(player));
         Assert.False(cowIsDead);
@@ -164,6 +188,19 @@ public class HazardTests : GameTest
         Assert.Equal(tile(6, 0), tile(player));
         Assert.False(playerDead);
         Assert.Equal(-1f, GameObject.Find("1_1/Trap/Thin").transform.localPosition.y);
+
+        // A new life while the ghost's spike cycle runs: the ghost's next death cools the trap down
+        // all the same, and the player crosses.
+        Host.reset();
+        GameState.deleteInstance();
+        start("1_1", () => spikes(puzzle(7, 1), 3, 0), lives: 2);
+        hold(KeyCode.RightArrow, 22);
+        Host.run(2f);
+        die();
+        Host.run(0.5f);
+        hold(KeyCode.RightArrow, 80);
+        Assert.Equal(tile(6, 0), tile(player));
+        Assert.False(playerDead);
     }
 
     static void turret(Transform parent, int x, int z)
@@ -193,28 +230,35 @@ public class HazardTests : GameTest
     [Fact]
     public void turretsFirePooledPelletsThatKillCowsAndThePlayerAndGoBackToThePool()
     {
-        start("1_1", buildTurrets, lives: 1);
+        start("1_1", buildTurrets, lives: 2);
         Host.run(5f);
         Assert.True(cowIsDead);
         var pool = GameObject.Find("Pool").transform;
         // 40 fired, about 11 out at a time.
         Assert.InRange(pool.childCount, 2, 12);
 
-        // Into the first turret's line of fire.
+        // Destroyed, the first turret comes back with the next life and fires again: into its line.
+        var first = GameObject.Find("1_1/Turret");
+        first.GetComponent<Plant1Entity>().destroy();
+        die();
+        Assert.True(first.activeSelf);
         hold(KeyCode.RightArrow, 38);
         hold(KeyCode.UpArrow, 25);
         Host.run(1.5f);
-        Assert.Equal(DeathType.Shot, lastDeath());
+        var lives = GameState.getInstance().pastLives;
+        Assert.Equal(2, lives.Count);
+        Assert.Equal(DeathType.Shot, lives[1][lives[1].Count - 1].deathType);
     }
 
-    static void buildWater()
+    // Four water tiles at x 2, flowing toward z 3, or toward z 0 when toOrigin.
+    static void buildWater(bool toOrigin)
     {
         puzzle(1, 3);
         var water = World.entity("Water", null, 0, 0);
         var tiles = World.node("Tiles", water.transform).transform;
-        for (int z = 0; z <= 3; z++)
+        for (int i = 0; i <= 3; i++)
         {
-            var tile = World.node("Tile", tiles, 2, 0, z);
+            var tile = World.node("Tile", tiles, 2, 0, toOrigin ? 3 - i : i);
             tile.tag = "Floor";
             World.node("Flow", tile.transform).AddComponent<ParticleSystem>();
         }
@@ -224,7 +268,7 @@ public class HazardTests : GameTest
     [Fact]
     public void walkingIntoWaterDrownsAndTheDrownedGhostCarriesThePlayerDownTheFlow()
     {
-        start("1_1", buildWater, lives: 1);
+        start("1_1", () => buildWater(false), lives: 1);
         hold(KeyCode.RightArrow, 20);
         Host.run(3f);
         var life = Assert.Single(GameState.getInstance().pastLives);
@@ -238,5 +282,13 @@ public class HazardTests : GameTest
         Host.run(6f);
         Assert.Equal(tile(2, 3), tile(gm.ghostParent.GetChild(0).gameObject));
         Assert.Equal(tile(2, 3), tile(player));
+
+        // A ghost drowned on the last tile of the flow stays there.
+        Host.reset();
+        GameState.deleteInstance();
+        start("1_1", () => buildWater(true), lives: 1);
+        hold(KeyCode.RightArrow, 20);
+        Host.run(11f);
+        Assert.Equal(tile(2, 0), tile(gm.ghostParent.GetChild(0).gameObject));
     }
 }

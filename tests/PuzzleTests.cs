@@ -98,7 +98,8 @@ public class PuzzleTests : GameTest
     [Fact]
     public void aCagedPlateKeepsItsCageUntilItsConditionsArePressed()
     {
-        start("0_1", () => stepPuzzle(("S1", 0, 1, ""), ("C2", 1, 0, "S1"), ("D1", 4, 0, "C2")));
+        // The condition names a plate later in the list.
+        start("0_1", () => stepPuzzle(("C2", 1, 0, "S1"), ("S1", 0, 1, ""), ("D1", 4, 0, "C2")));
         Host.run(0.5f);
         Assert.Equal(0f, stepPart("Steps/C2/Cage").localPosition.y);
         hold(KeyCode.RightArrow, 10);
@@ -157,6 +158,15 @@ public class PuzzleTests : GameTest
         Host.run(4f);
         Assert.Equal(new Vector3(3, 0, 0), orb.position);
         Assert.Equal(-1.2f, door.localPosition.y, 3);
+
+        // A puzzle disabled while the player carries the orb takes the orb back, and its weight.
+        Host.reset();
+        GameState.deleteInstance();
+        start("0_1", orbPuzzle);
+        Host.run(2f);
+        hold(KeyCode.RightArrow, 5);
+        Object.FindObjectOfType<OrbEntity>().gameObject.SetActive(false);
+        Assert.False(player.GetComponent<PlayerMovement>().isCarryingOrb());
     }
 
     // Area "Area0" (one life): a floor from (-1,-1) to (4,2) with the spawn at the origin.
@@ -265,6 +275,8 @@ public class PuzzleTests : GameTest
             rune.AddComponent<RuneEntity>();
         }, lives: 1);
         var portal = Object.FindObjectOfType<RunePortalBehaviour>().transform;
+        int beams = 0;
+        NineLivesEvents.onBeamUp += () => beams++;
 
         hold(KeyCode.RightArrow, 10);
         Assert.True(portal.Find("Highlights/M1").gameObject.activeSelf);
@@ -277,7 +289,10 @@ public class PuzzleTests : GameTest
         hold(KeyCode.UpArrow, 10);
         Assert.True(portal.Find("Active").gameObject.activeSelf);
 
+        // Entering twice travels once.
         hold(KeyCode.LeftArrow, 10);
+        hold(KeyCode.RightArrow, 8);
+        hold(KeyCode.LeftArrow, 8);
         Host.run(1f);
         Assert.True(portal.Find("Beam").gameObject.activeSelf);
         Assert.False(player.activeSelf);
@@ -287,5 +302,6 @@ public class PuzzleTests : GameTest
         Host.run(1.5f);
         Assert.Equal("Overworld", activeScene);
         Assert.True(player.activeSelf);
+        Assert.Equal(1, beams);
     }
 }

@@ -91,6 +91,11 @@ public class WorldTests : GameTest
         Assert.True(locked.Find("Lock").gameObject.activeSelf);
         Assert.False(locked.Find("Label").gameObject.activeSelf);
         Assert.Equal("x3", locked.Find("Coin/Count").GetComponent<TextMeshPro>().text);
+        // Unlocked by three coins, it shows its label again.
+        progress.coinsCollected.AddRange(new[] { "c0_1", "c0_2", "c0_3" });
+        locked.GetComponent<OverworldPortalEntity>().reset();
+        Assert.True(locked.Find("Label").gameObject.activeSelf);
+        Assert.False(locked.Find("Coin").gameObject.activeSelf);
 
         Assert.False(open.activeSelf);
         Assert.True(shut.activeSelf);
