@@ -104,7 +104,7 @@ public class LifeEntity : MonoBehaviour, Entity {
 		}
     }
 
-	public void onExitedTile(Vector3Int tile, GameObject player) {
+	public void onExitedTile(Vector3Int tile, GameObject obj) {
 		
 	}
 

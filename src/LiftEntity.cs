@@ -28,11 +28,11 @@ public class LiftEntity : MonoBehaviour, Entity
     {
     }
 
-    public void onEnteredTile(Vector3Int tile, GameObject isGhost)
+    public void onEnteredTile(Vector3Int tile, GameObject obj)
     {
     }
 
-    public void onExitedTile(Vector3Int tile, GameObject player)
+    public void onExitedTile(Vector3Int tile, GameObject obj)
     {
     }
 

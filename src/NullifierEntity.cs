@@ -56,7 +56,7 @@ public class NullifierEntity : MonoBehaviour, Entity
         
     }
 
-    public void onExitedTile(Vector3Int tile, GameObject player)
+    public void onExitedTile(Vector3Int tile, GameObject obj)
     {
     }
     

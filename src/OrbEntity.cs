@@ -148,7 +148,7 @@ public class OrbEntity : MonoBehaviour, Entity
     {
     }
 
-    public void onExitedTile(Vector3Int tile, GameObject player)
+    public void onExitedTile(Vector3Int tile, GameObject obj)
     {
     }
 

@@ -92,7 +92,7 @@ public class OverworldPortalEntity : MonoBehaviour, Entity
         NineLivesEvents.onAreaStepEntered.Invoke(GameUtils.getSceneName(areaIndex), true);
     }
 
-    public void onExitedTile(Vector3Int tile, GameObject player)
+    public void onExitedTile(Vector3Int tile, GameObject obj)
     {
         NineLivesEvents.onAreaStepEntered.Invoke(GameUtils.getSceneName(areaIndex), false);
     }

@@ -54,7 +54,7 @@ public class Plant2Entity : MonoBehaviour, Entity
         }
     }
 
-    public void onExitedTile(Vector3Int tile, GameObject player)
+    public void onExitedTile(Vector3Int tile, GameObject obj)
     {
     }
 

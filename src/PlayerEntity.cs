@@ -19,11 +19,11 @@ public class PlayerEntity : MonoBehaviour, Entity
         
     }
 
-    public void onEnteredTile(Vector3Int tile, GameObject ghost)
+    public void onEnteredTile(Vector3Int tile, GameObject obj)
     {
     }
 
-    public void onExitedTile(Vector3Int tile, GameObject player)
+    public void onExitedTile(Vector3Int tile, GameObject obj)
     {
     }
 

@@ -62,7 +62,7 @@ public class ReversifierEntity : MonoBehaviour, Entity
         }
     }
 
-    public void onExitedTile(Vector3Int tile, GameObject player)
+    public void onExitedTile(Vector3Int tile, GameObject obj)
     {
     }
 

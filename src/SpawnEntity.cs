@@ -63,7 +63,7 @@ public class SpawnEntity : MonoBehaviour, Entity
     {
     }
 
-    public void onExitedTile(Vector3Int tile, GameObject player)
+    public void onExitedTile(Vector3Int tile, GameObject obj)
     {
     }
 

@@ -226,8 +226,8 @@ public class StepEntity : MonoBehaviour, Entity {
 
     }
 
-    public void onEnteredTile (Vector3Int tile, GameObject player) {
-        Debug.Log ("Entered tile " + player.name);
+    public void onEnteredTile (Vector3Int tile, GameObject obj) {
+        Debug.Log ("Entered tile " + obj.name);
 
         foreach (var step in stepModels) {
             var stepPos = transform.Find ("Steps/" + step.id);
@@ -246,7 +246,7 @@ public class StepEntity : MonoBehaviour, Entity {
         refresh ();
     }
 
-    public void onExitedTile (Vector3Int tile, GameObject player) {
+    public void onExitedTile (Vector3Int tile, GameObject obj) {
         foreach (var step in stepModels) {
             var stepPos = transform.Find ("Steps/" + step.id);
             if (stepPos != null) {

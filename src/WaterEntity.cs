@@ -121,7 +121,7 @@ public class WaterEntity : MonoBehaviour, Entity {
 
     }
 
-    public void onExitedTile (Vector3Int tile, GameObject player) {
+    public void onExitedTile (Vector3Int tile, GameObject obj) {
 
         var drowned = getDrownedInTile (tile);
 
@@ -129,8 +129,8 @@ public class WaterEntity : MonoBehaviour, Entity {
         // itself do not drop them.
         if (drowned != null && !drowned.flowing) {
 
-            if (drowned.carrying.Contains (player)) {
-                drowned.carrying.Remove (player);
+            if (drowned.carrying.Contains (obj)) {
+                drowned.carrying.Remove (obj);
 
             }
         }
