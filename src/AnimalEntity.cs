@@ -360,11 +360,11 @@ public class AnimalEntity : MonoBehaviour, Entity
     /// </summary>
     float getDistFromLine(Vector3 l1, Vector3 l2, Vector3 p)
     {
-        UnityEngine.Vector2 pos = new UnityEngine.Vector2(l2.x - l1.x, l2.z - l1.z);
+        UnityEngine.Vector2 l1l2 = new UnityEngine.Vector2(l2.x - l1.x, l2.z - l1.z);
         UnityEngine.Vector2 l1p = new UnityEngine.Vector2(p.x - l1.x, p.z - l1.z);
         UnityEngine.Vector2 l2p = new UnityEngine.Vector2(p.x - l2.x, p.z - l2.z);
-        float angle = UnityEngine.Vector2.Angle(pos, l1p);
-        float angle2 = UnityEngine.Vector2.Angle(-pos, l2p);
+        float angle = UnityEngine.Vector2.Angle(l1l2, l1p);
+        float angle2 = UnityEngine.Vector2.Angle(-l1l2, l2p);
         if (angle > 90.0f || angle2 > 90.0f)
         {
             return float.MaxValue;

@@ -270,10 +270,10 @@ public class AttackAnimalEntity : MonoBehaviour, Entity
         }
         
         _state = state;
-        showStuff();
+        showStateModel();
     }
 
-    private void showStuff()
+    private void showStateModel()
     {
         // Exactly one model child is visible per state; AttackFinished reuses the attack model.
         _animal.Find("Body/cow").gameObject.SetActive(_state == AttackState.Alert);

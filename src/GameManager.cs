@@ -615,13 +615,13 @@ public class GameManager : MonoBehaviour
     IEnumerator introRoutine()
     {
         introMask.SetActive(true);
-        var outroTmp = introMask.GetComponentInChildren<TextMeshProUGUI>();
+        var introTmp = introMask.GetComponentInChildren<TextMeshProUGUI>();
         string introText = TextUtils.getText("intro_text");
-        outroTmp.maxVisibleCharacters = 0;
-        outroTmp.text = introText;
+        introTmp.maxVisibleCharacters = 0;
+        introTmp.text = introText;
         for (int i = 0; i < introText.Length; i++)
         {
-            outroTmp.maxVisibleCharacters++;
+            introTmp.maxVisibleCharacters++;
             yield return null;
         }
 
@@ -634,12 +634,12 @@ public class GameManager : MonoBehaviour
                 break;
         }
 
-        outroTmp.maxVisibleCharacters = 0;
+        introTmp.maxVisibleCharacters = 0;
         introText = TextUtils.getText("intro_text_2");
-        outroTmp.text = introText;
+        introTmp.text = introText;
         for (int i = 0; i < introText.Length; i++)
         {
-            outroTmp.maxVisibleCharacters++;
+            introTmp.maxVisibleCharacters++;
             yield return null;
         }
 
@@ -655,7 +655,7 @@ public class GameManager : MonoBehaviour
         t = 0f;
         while (t < 2f)
         {
-            outroTmp.color = new Color(1f, 1f, 1f,1 - (t/2));
+            introTmp.color = new Color(1f, 1f, 1f,1 - (t/2));
             introMask.GetComponentInChildren<Image>().color = new Color(0f, 0f, 0f, 1 - t/2);
             t += Time.deltaTime;
             yield return null;

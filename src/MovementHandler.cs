@@ -298,7 +298,7 @@ public class MovementHandler : MonoBehaviour
         float t = 0;
         var origPos = deadObj.transform.position;
         float tot = 0.3f;
-        float clapseTime = 0.05f;
+        float pauseTime = 0.05f;
         // When carrying the orb, both rise and drop animations are skipped, and the orb and splat
         // are shown instead.
         bool isCarrying = GetComponent<MovementInterface>().isCarryingOrb();
@@ -317,7 +317,7 @@ public class MovementHandler : MonoBehaviour
 
         deadObj.transform.localRotation = Quaternion.Euler(new Vector3(-90, 0, 0));
 
-        yield return new WaitForSeconds(clapseTime);
+        yield return new WaitForSeconds(pauseTime);
 
         // rotate down
         t = 0;
@@ -418,7 +418,7 @@ public class MovementHandler : MonoBehaviour
         var origPos = TileUtils.getTileCenter(transform.position);;
         transform.position = origPos - new Vector3(0, 0.65f, 0);
         float tot = 0.2f;
-        float clapseTime = 0.05f;
+        float pauseTime = 0.05f;
         float bottom = 2;
 
         // fall in
@@ -438,7 +438,7 @@ public class MovementHandler : MonoBehaviour
         
         AudioManager.playSFX(SFXType.Water);
         
-        yield return new WaitForSeconds(clapseTime);
+        yield return new WaitForSeconds(pauseTime);
 
         // rotate down
         t = 0;

@@ -218,7 +218,7 @@ public class OrbEntity : MonoBehaviour, Entity
         }
 
         // A carrier holds at most one orb at a time.
-        if (isAlreadCarryingOrb(collider))
+        if (isAlreadyCarryingOrb(collider))
         {
             return;
         }
@@ -303,7 +303,7 @@ public class OrbEntity : MonoBehaviour, Entity
         return door.transform.localPosition.y < -.5f;
     }
 
-    private bool isAlreadCarryingOrb(GameObject carrier)
+    private bool isAlreadyCarryingOrb(GameObject carrier)
     {
         foreach (OrbModel om in _orbs)
         {

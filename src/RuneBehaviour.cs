@@ -50,13 +50,13 @@ public class RuneBehaviour : MonoBehaviour
     private void refresh()
     {
         var rune = transform.parent.parent.GetComponent<RuneEntity>();
-        Transform puzzleSteps = transform.Find("Highlights");
+        Transform highlights = transform.Find("Highlights");
         bool finish = rune.isActivated();
 
-        for (int i = 0; i < puzzleSteps.childCount; i++)
+        for (int i = 0; i < highlights.childCount; i++)
         {
             // Highlights stay on while occupied or once the rune is solved.
-            puzzleSteps.gameObject.SetActive(_collidingEntities > 0 | finish);
+            highlights.gameObject.SetActive(_collidingEntities > 0 | finish);
         }
         
     }

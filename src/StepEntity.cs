@@ -169,14 +169,14 @@ public class StepEntity : MonoBehaviour, Entity {
         //check doors, execute after steps because doors need steps to be solved in order to open
         for (int i = 0; i < stepModels.Count; i++) {
             if (stepModels[i].type == StepType.Door) {
-                var noCollision = true;
+                var conditionsMet = true;
                 foreach (var condition in stepModels[i].conditionSteps) {
-                    noCollision &= stepModels.First (step => step.id.Equals (condition)).activated;
+                    conditionsMet &= stepModels.First (step => step.id.Equals (condition)).activated;
                 }
                 var doorObject = transform.Find ("Doors/" + stepModels[i].id);
                 // With no conditions the door starts open; a solved puzzle keeps every door open
                 // regardless.
-                var isDoorClosed = !noCollision && !_isSolved;
+                var isDoorClosed = !conditionsMet && !_isSolved;
 
                 removeDoor (stepModels[i].id, !isDoorClosed);
                 // doorOpened is raised on every refresh while the door stays open, not only when
@@ -230,9 +230,9 @@ public class StepEntity : MonoBehaviour, Entity {
         Debug.Log ("Entered tile " + obj.name);
 
         foreach (var step in stepModels) {
-            var stepPos = transform.Find ("Steps/" + step.id);
-            if (stepPos != null) {
-                var stepTile = TileUtils.getTilePositionFromWorld (stepPos.position);
+            var stepObj = transform.Find ("Steps/" + step.id);
+            if (stepObj != null) {
+                var stepTile = TileUtils.getTilePositionFromWorld (stepObj.position);
                 if (stepTile.x == tile.x && stepTile.y == tile.y && stepTile.z == tile.z) {
                     // The sound plays only on the first arrival, so more objects stepping onto a
                     // pressed step stay silent.
@@ -248,9 +248,9 @@ public class StepEntity : MonoBehaviour, Entity {
 
     public void onExitedTile (Vector3Int tile, GameObject obj) {
         foreach (var step in stepModels) {
-            var stepPos = transform.Find ("Steps/" + step.id);
-            if (stepPos != null) {
-                var stepTile = TileUtils.getTilePositionFromWorld (stepPos.position);
+            var stepObj = transform.Find ("Steps/" + step.id);
+            if (stepObj != null) {
+                var stepTile = TileUtils.getTilePositionFromWorld (stepObj.position);
                 if (stepTile.x == tile.x && stepTile.y == tile.y && stepTile.z == tile.z) {
                     // Clamped at zero so an exit with no matching enter, such as after a reset,
                     // cannot push the count negative.

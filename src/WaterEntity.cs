@@ -158,17 +158,17 @@ public class WaterEntity : MonoBehaviour, Entity {
         // Players never become drowned objects, so only other objects can form stepping stones.
         if (!obj.GetComponent<MovementHandler> ().isPlayer ()) {
 
-            Drowned drowded = new Drowned ();
-            drowded.obj = obj;
-            drowded.stop = !isFlowing;
+            Drowned drowned = new Drowned ();
+            drowned.obj = obj;
+            drowned.stop = !isFlowing;
             // nextPos starts at the object's own spot, so the first pass of flowRoutine finds it
             // already there and chooses the next tile, or stops it on the last one.
             if (isFlowing) {
-                drowded.nextPos = drowded.obj.transform.position;
+                drowned.nextPos = drowned.obj.transform.position;
             }
 
             //add drowned obj
-            drownedObj.Add (drowded);
+            drownedObj.Add (drowned);
         }
     }
 

@@ -40,17 +40,17 @@ public class WaterSnapshot : MonoBehaviour
         Graphics.Blit(securityCamera.targetTexture, createdRenderTexture, mat);
         RenderTexture.active = createdRenderTexture;
 
-        Texture2D Image = new Texture2D(securityCamera.targetTexture.width, securityCamera.targetTexture.height, TextureFormat.RGBAFloat, false);
-        Image.ReadPixels(new Rect(0, 0, securityCamera.targetTexture.width, securityCamera.targetTexture.height), 0, 0);
-        Image.Apply();
+        Texture2D image = new Texture2D(securityCamera.targetTexture.width, securityCamera.targetTexture.height, TextureFormat.RGBAFloat, false);
+        image.ReadPixels(new Rect(0, 0, securityCamera.targetTexture.width, securityCamera.targetTexture.height), 0, 0);
+        image.Apply();
 
         RenderTexture.active = currentActiveRT;
 
-        var Bytes = Image.EncodeToPNG();
-        System.IO.File.WriteAllBytes(Application.persistentDataPath + "/camera_image.png", Bytes);
+        var bytes = image.EncodeToPNG();
+        File.WriteAllBytes(Application.persistentDataPath + "/camera_image.png", bytes);
 
         // Both snapshot textures are made anew on every call, so they are freed once written.
         Destroy(createdRenderTexture);
-        Destroy(Image);
+        Destroy(image);
     }
 }
