@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using TMPro;
 using UnityEngine;
-using Vector3 = UnityEngine.Vector3;
 
 /// <summary>
 /// Per-animal state. An empty availableCheckpoints means any checkpoint is allowed.
@@ -60,7 +59,7 @@ public class AnimalEntity : MonoBehaviour, Entity
         NineLivesEvents.onStartNewLife -= reset;
     }
 
-    public bool isBlocking(UnityEngine.Vector3 pos)
+    public bool isBlocking(Vector3 pos)
     {
         Transform doorHolder = transform.Find("Doors");
         bool blocking = false;
@@ -229,7 +228,6 @@ public class AnimalEntity : MonoBehaviour, Entity
         //get all checkpoints that are in the radius of this position
         Transform pointsHolder = transform.Find("Checkpoints");
         List<string> nearbyCheckpoints = new List<string>();
-        Vector3 playerPos = Vector3.zero;
         for (int i = 0; i < pointsHolder.childCount; i++)
         {
             Vector3Int checkpointTile = TileUtils.getTilePositionFromWorld(pointsHolder.GetChild(i).position);
@@ -239,7 +237,6 @@ public class AnimalEntity : MonoBehaviour, Entity
                 continue;
             }
             nearbyCheckpoints.Add(pointsHolder.GetChild(i).gameObject.name);
-            playerPos = pointsHolder.GetChild(i).position;
         }
 
         if (nearbyCheckpoints.Count == 0)
@@ -360,11 +357,11 @@ public class AnimalEntity : MonoBehaviour, Entity
     /// </summary>
     float getDistFromLine(Vector3 l1, Vector3 l2, Vector3 p)
     {
-        UnityEngine.Vector2 l1l2 = new UnityEngine.Vector2(l2.x - l1.x, l2.z - l1.z);
-        UnityEngine.Vector2 l1p = new UnityEngine.Vector2(p.x - l1.x, p.z - l1.z);
-        UnityEngine.Vector2 l2p = new UnityEngine.Vector2(p.x - l2.x, p.z - l2.z);
-        float angle = UnityEngine.Vector2.Angle(l1l2, l1p);
-        float angle2 = UnityEngine.Vector2.Angle(-l1l2, l2p);
+        Vector2 l1l2 = new Vector2(l2.x - l1.x, l2.z - l1.z);
+        Vector2 l1p = new Vector2(p.x - l1.x, p.z - l1.z);
+        Vector2 l2p = new Vector2(p.x - l2.x, p.z - l2.z);
+        float angle = Vector2.Angle(l1l2, l1p);
+        float angle2 = Vector2.Angle(-l1l2, l2p);
         if (angle > 90.0f || angle2 > 90.0f)
         {
             return float.MaxValue;

@@ -67,8 +67,7 @@ public class AttackAnimalEntity : MonoBehaviour, Entity
 
     public List<Vector3Int> getTilesOccupied()
     {
-        Transform body = _animal;
-        Vector3Int tpos = TileUtils.getTilePositionFromWorld(body.position);
+        Vector3Int tpos = TileUtils.getTilePositionFromWorld(_animal.position);
         List<Vector3Int> tiles = new List<Vector3Int>();
         // Casting the negative half-width truncates toward zero, so a fractional dim like 1.5
         // gives offsets -1..1.

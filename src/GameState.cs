@@ -53,8 +53,7 @@ public class GameState
 
     public void saveToFile()
     {
-        var fileName = "save.dat";
-        fileName = Application.persistentDataPath + "/" + fileName;
+        var fileName = Application.persistentDataPath + "/save.dat";
         File.WriteAllText(fileName, JsonUtility.ToJson(progressState));
     }
 
@@ -63,8 +62,7 @@ public class GameState
     /// </summary>
     ProgressState getProgressState()
     {
-        var fileName = "save.dat";
-        fileName = Application.persistentDataPath + "/" + fileName;
+        var fileName = Application.persistentDataPath + "/save.dat";
         progressState = new ProgressState();
         if (File.Exists(fileName))
         {

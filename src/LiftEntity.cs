@@ -89,14 +89,13 @@ public class LiftEntity : MonoBehaviour, Entity
     {
         _isMoving = true;
             
-        float finalPos = ELEVATION;
         Transform pillar = transform.GetChild(0);
         Transform dust = transform.Find("DustEffect");
         dust.gameObject.SetActive(true);
         yield return new WaitForSeconds(1.0f);
         _isRaised = true;
         // Tween time matches the following wait so dust stops when the pillar arrives.
-        pillar.transform.DOLocalMoveY(finalPos, 1.5f);
+        pillar.transform.DOLocalMoveY(ELEVATION, 1.5f);
         yield return new WaitForSeconds(1.5f);
         dust.gameObject.SetActive(false);
         _isMoving = false;

@@ -415,7 +415,7 @@ public class MovementHandler : MonoBehaviour
         stopMovement();
         float t = 0;
         // Centers on the tile so the splash and sinking line up with the water tile.
-        var origPos = TileUtils.getTileCenter(transform.position);;
+        var origPos = TileUtils.getTileCenter(transform.position);
         transform.position = origPos - new Vector3(0, 0.65f, 0);
         float tot = 0.2f;
         float pauseTime = 0.05f;

@@ -34,8 +34,6 @@ public class NullifierBehaviour : MonoBehaviour
     {
         Material mat = GetComponentInChildren<Renderer>().material;
         
-        Vector3 diff = transform.position - pos;
-        float dist = Mathf.Max(diff.x, diff.z);
         float t = 0;
         while (t < 2)
         {

@@ -67,7 +67,6 @@ public class PlantProj1Behaviour : MonoBehaviour
         Vector3Int currTile = TileUtils.getTilePositionFromWorld(transform.position);
         float t = 0f;
 
-        var parent = transform.parent.GetComponent<Plant1Entity>();
         // Speed is fixed at 4 units per second, so time sets the range, e.g. 2.5 seconds covers 10
         // units.
         while (_move && t < time)

@@ -38,7 +38,6 @@ public class RuneEntity : MonoBehaviour
     public void refresh()
     {
         //count the amount of collisions, set the portal to active if all collide
-        var transform = base.transform;
         Transform puzzleSteps = transform.Find("PuzzleSteps");
         Transform portal = transform.Find("Portal");
 
