@@ -98,11 +98,11 @@ public class EntityManager : MonoBehaviour {
     /// Moves an entity in the tile map, with riders first exiting their old tiles and then entering
     /// the new ones so that counts stay balanced. After a reset no riders are sent.
     /// </summary>
-    private void onPosUpdated (Entity entity, bool isafterReset) {
+    private void onPosUpdated (Entity entity, bool isAfterReset) {
         //check if player is in this entity
         var objStanding = new List<GameObject> ();
 
-        if (!isafterReset) {
+        if (!isAfterReset) {
             objStanding.Add (player);
 
             //check if any ghost in this entity

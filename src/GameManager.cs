@@ -290,7 +290,7 @@ public class GameManager : MonoBehaviour
     {
         // Outside normal levels the player being nullified counts as a death, and the level
         // restarts only when every mover is dead.
-        if ((gObj == player && !GameUtils.isNormalLevel()))
+        if (gObj == player && !GameUtils.isNormalLevel())
             resetGame(DeathType.Suicide);
 
         if (!GameUtils.isNormalLevel())

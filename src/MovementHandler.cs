@@ -257,7 +257,6 @@ public class MovementHandler : MonoBehaviour
         {
             float t = 0;
             float jumpT = 0;
-            bool isLeft = false;
             while (_isMoving && !_falling && !_disableJump && !_isDead)
             {
                 // Three half-cycles of sine per second. The absolute value gives three hops a
@@ -275,7 +274,6 @@ public class MovementHandler : MonoBehaviour
                 if (jumpT > 0.15f)
                 {
                     NineLivesEvents.onMoved?.Invoke(transform.position, transform.forward);
-                    isLeft = !isLeft;
                     jumpT = 0;
                 }
                 yield return null;
